@@ -45,7 +45,7 @@ namespace sellaFen {
             fileName += (tmpStr.Length == 2) ? tmpStr : '0' + tmpStr;
             tmpStr = dt.Second.ToString();
             fileName += ((tmpStr.Length == 2) ? tmpStr : '0' + tmpStr) + "_log.txt";
-            fileName = dirPath + '\\' + fileName;
+            fileName = dirPath + Path.DirectorySeparatorChar + fileName;
             try {
                 // myFileName is set only after the writer is created, so a failed open leaves the
                 // object in the closed state.

@@ -48,13 +48,13 @@ namespace sellaFen
         public OzFrmMain()
         {
             InitializeComponent();
-            rootPath = @"C:\Lorrario\FWDownloader" + @"\";
-            // CodeBase is a URI, so after GetDirectoryName the path starts with "file:\", which is
-            // stripped on the next line.
+            rootPath = Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "Lorrario", "FWDownloader") + Path.DirectorySeparatorChar;
+            // CodeBase is a URI, so after GetDirectoryName the path starts with "file:\" (or
+            // "file:/" under Mono on Linux), which is stripped on the next line.
             appPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-            appPath = appPath.Replace("file:\\", "");
+            appPath = appPath.Replace("file:\\", "").Replace("file:/", "/");
 
-            appPath += @"\";
+            appPath += Path.DirectorySeparatorChar;
             // read all of the properties that were last saved
             logFileDir = Properties.Settings.Default.savedLogDir;
             progImgName = Properties.Settings.Default.savedLastImage;
@@ -1164,9 +1164,9 @@ namespace sellaFen
                 FileInfo exeFile = new FileInfo(myPath);
 
                 if (targetType == 0x92)
-                    ozHexProcess.StartInfo.FileName = exeFile.DirectoryName + "\\dsphex.exe";
+                    ozHexProcess.StartInfo.FileName = exeFile.DirectoryName + Path.DirectorySeparatorChar + "dsphex.exe";
                 else
-                    ozHexProcess.StartInfo.FileName = exeFile.DirectoryName + "\\hex2000.exe";
+                    ozHexProcess.StartInfo.FileName = exeFile.DirectoryName + Path.DirectorySeparatorChar + "hex2000.exe";
 
 
                 ozHexProcess.StartInfo.Arguments = cmdLineArg;
@@ -1337,7 +1337,7 @@ namespace sellaFen
         /// </summary>
         private bool copy2407CommandFile()
         {
-            string myPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Replace("file:\\", "");
+            string myPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Replace("file:\\", "").Replace("file:/", "/");
             try
             {
                 if (!File.Exists(Path.Combine(rootPath,"command.cmd")))
@@ -1447,7 +1447,7 @@ namespace sellaFen
         {
             try
             {
-                string pathname = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string pathname = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Replace("file:/", "/");
                 System.Diagnostics.Process.Start(Path.Combine(pathname, @"UM-0015__Lorrario_Image_Downloader_Utility_Users_Manual.pdf"));
             }
             catch
