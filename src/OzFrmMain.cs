@@ -234,14 +234,19 @@ namespace sellaFen
             prgLog.WriteLine(lblDspStat.Text);
             prgLog.WriteLine("------------------------------------------------------------");
 
-            // DATA_EE images skip conversion, so the result checked below is then the one from
-            // opening the log.
+            // DATA_EE images skip conversion: the chosen .hex is programmed as it is and never
+            // deleted, and the result checked below is then the one from opening the log.
             if (imgType != TARGET_TYPE.DATA_EE)
             {
                 prgLog.WriteLine("Converting to Hex File");
                 ozStLbl.Text = "Converting Hex File...";
                 hexReturnValue = ConvertToHex();
                 dLog.WriteLine("ConvertToHex(): " + hexReturnValue.ToString());
+            }
+            else
+            {
+                deleteHexFile = false;
+                progHexName = progImgName;
             }
 
             prgLog.WriteLine("Hex File: " + progHexName);

@@ -61,6 +61,25 @@ namespace FWDownloader.Tests
             }
         }
 
+        [Fact]
+        public void DataEepromHexIsProgrammedAsItIsAndKept()
+        {
+            byte[] data = Enumerable.Range(0, 24).Select(i => (byte)(0xA0 + i)).ToArray();
+            string hex = Hex.SRecords(folder, "settings.hex", 0x40, data);
+            using (Dsp dsp = new Dsp())
+            {
+                Ui.Run(form =>
+                {
+                    Ui.Set(form, "logFileDir", folder);
+                    Ui.ConnectCan(form);
+                    Ui.ChooseImage(form, TARGET_TYPE.DATA_EE, hex);
+                    Assert.Equal("Programming Completed.", Ui.Download(form));
+                });
+                Assert.Equal(Enumerable.Range(0, 24).ToDictionary(i => (uint)(0x40 + i), i => data[i]), dsp.Loader.Memory[3]);
+                Assert.True(File.Exists(hex));
+            }
+        }
+
         /// <summary>Programs a small image through a relay that alters the first frame the test picks.</summary>
         private static Errors ProgramThroughTap(Dsp dsp, string hex, Func<byte[], bool> pick, int at)
         {
