@@ -1453,7 +1453,20 @@ namespace sellaFen
             try
             {
                 string pathname = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Replace("file:/", "/");
-                System.Diagnostics.Process.Start(Path.Combine(pathname, @"UM-0015__Lorrario_Image_Downloader_Utility_Users_Manual.pdf"));
+                string manual = Path.Combine(pathname, @"UM-0015__Lorrario_Image_Downloader_Utility_Users_Manual.pdf");
+                if (Environment.OSVersion.Platform != PlatformID.Unix)
+                {
+                    System.Diagnostics.Process.Start(manual);
+                }
+                else
+                {
+                    // Mono's shell execute never hands a document on to the desktop's opener, so
+                    // xdg-open is started here; its quick failure (no such file, no viewer) counts
+                    // as the shell execute's would.
+                    System.Diagnostics.Process opener = System.Diagnostics.Process.Start("xdg-open", "\"" + manual + "\"");
+                    if (opener.WaitForExit(1000) && (opener.ExitCode != 0))
+                        throw new FileNotFoundException(manual);
+                }
             }
             catch
             {

@@ -87,6 +87,37 @@ namespace FWDownloader.Tests
         }
 
         [Fact]
+        public void UserManualOpensThePdfBesideTheProgramOrSaysItIsMissing()
+        {
+            string manual = Path.Combine(Path.GetDirectoryName(new Uri(typeof(OzFrmMain).Assembly.CodeBase).LocalPath), "UM-0015__Lorrario_Image_Downloader_Utility_Users_Manual.pdf");
+            string opened = Path.Combine(folder, "opened");
+            // The desktop's opener, as Mono's shell execute calls it: it fails for a missing file.
+            File.WriteAllText(Path.Combine(folder, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\ntest -e \"$1\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(folder, "xdg-open")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            try
+            {
+                Ui.Run(form =>
+                {
+                    Ui.Call(form, "HelpManualMenuStrip_Click", null, EventArgs.Empty);
+                    Assert.Equal(manual, File.ReadAllText(opened).Trim());
+
+                    File.Move(manual, manual + ".away");
+                    string message = null;
+                    Ui.OnModal(box => { message = Ui.MessageText(box); box.Close(); });
+                    Ui.Call(form, "HelpManualMenuStrip_Click", null, EventArgs.Empty);
+                    File.Move(manual + ".away", manual);
+                    Assert.Equal("Unable to locate User's Manual.", message);
+                });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
         public void ExitAndStartAgainRestoresImageTypeAndLogFolder()
         {
             string image = Path.Combine(folder, "eeprom.hex");
