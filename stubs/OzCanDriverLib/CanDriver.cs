@@ -56,7 +56,7 @@ namespace OzCanDriverLib
 
         public OzCanErrors() : this(null) { }
 
-        public OzCanErrors(string error)
+        internal OzCanErrors(string error)
         {
             this.error = error;
         }
@@ -71,7 +71,7 @@ namespace OzCanDriverLib
 
     public abstract class CanDriver
     {
-        public const int FrameSize = 18;
+        private const int FrameSize = 18;
 
         private UdpClient socket;
         private IPEndPoint bus;
@@ -102,7 +102,7 @@ namespace OzCanDriverLib
         }
 
         /// <summary>The UDP port of the virtual bus: OZ_CANBUS_PORT, else 47800.</summary>
-        public static int BusPort()
+        private static int BusPort()
         {
             int port;
             return int.TryParse(Environment.GetEnvironmentVariable("OZ_CANBUS_PORT"), out port) ? port : 47800;

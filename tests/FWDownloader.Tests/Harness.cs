@@ -75,7 +75,8 @@ namespace FWDownloader.Tests
                     }
                     done.Set();
                 });
-                done.WaitOne();
+                if (!done.WaitOne(TimeSpan.FromMinutes(2)))
+                    throw new TimeoutException("the UI thread is stuck, a modal window left open?");
             }
             if (failure != null)
                 throw new Exception("on the UI thread: " + failure, failure);
@@ -249,7 +250,8 @@ namespace FWDownloader.Tests
 
         public int Commands(string name)
         {
-            return Log.ToString().Split('\n').Count(line => line.Contains(name));
+            lock (Loader.Log)
+                return Log.ToString().Split('\n').Count(line => line.Contains(name));
         }
 
         /// <summary>The bytes of a memory space as the DSP dumped them at DISCONNECT.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.ComponentModel;
 using System.IO.Ports;
 using System.Linq;
