@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using OzModbusLib;
 using StandIns;
 
 namespace DspBootloader
@@ -30,7 +31,8 @@ namespace DspBootloader
         public readonly Dictionary<uint, byte>[] Memory = SpaceNames.Select(s => new Dictionary<uint, byte>()).ToArray();
         private readonly bool[] unlocked = new bool[4];
         private int space;
-        private uint address, blockStart, imageCrc = 0xFFFF;
+        private uint address, blockStart;
+        private ushort imageCrc = 0xFFFF;
         private DateTime busyUntil;
 
         /// <summary>Until an erase ends, commands are answered busy.</summary>
@@ -81,26 +83,28 @@ namespace DspBootloader
                         else Write(d.Skip(from).Take(count), ref note);
                         break;
                     case PROGRAM_SRECORD:
-                        uint crc = 0xFFFF;
+                        ushort crc = 0xFFFF;
                         byte[] data = d.Skip(8).Take(d[0]).ToArray();
-                        foreach (byte b in data) Crc(b, ref crc);
+                        foreach (byte b in data) crc = ModbusCrc.Add(crc, b);
                         if (d[1] >= SpaceNames.Length || data.Length != d[0]) { reply[1] = PARM_RANGE; break; }
                         if (!unlocked[d[1]]) { reply[1] = LOCKED; break; }
-                        if (crc != (uint)(d[6] << 8 | d[7])) { reply[1] = FAILED; note = "record CRC mismatch"; break; }
+                        if (crc != (d[6] << 8 | d[7])) { reply[1] = FAILED; note = "record CRC mismatch"; break; }
                         space = d[1];
                         address = blockStart = Be32(d, 2);
                         Write(data, ref note);
                         break;
                     case BUILD_CRC:
-                        uint size = Be32(d, 0), sum = 0xFFFF;
+                        uint size = Be32(d, 0);
+                        ushort sum = 0xFFFF;
                         if (size == 0) sum = imageCrc;
                         for (uint i = 0; i < size; i++)
                         {
                             byte b;
-                            Crc(Memory[space].TryGetValue(blockStart + i, out b) ? b : (byte)0xFF, ref sum);
+                            sum = ModbusCrc.Add(sum, Memory[space].TryGetValue(blockStart + i, out b) ? b : (byte)0xFF);
                         }
-                        note = (size == 0 ? "image" : size + " bytes") + (sum == (uint)(d[4] << 8 | d[5]) ? " match" : " mismatch");
-                        if (sum != (uint)(d[4] << 8 | d[5])) reply[1] = FAILED;
+                        bool match = sum == (d[4] << 8 | d[5]);
+                        note = (size == 0 ? "image" : size + " bytes") + (match ? " match" : " mismatch");
+                        if (!match) reply[1] = FAILED;
                         break;
                     case ACT_SERVICE:
                         if (d[1] != 0x81) { reply[1] = ILLEGAL; break; }
@@ -127,7 +131,7 @@ namespace DspBootloader
             foreach (byte b in data)
             {
                 Memory[space][address++] = b;
-                Crc(b, ref imageCrc);
+                imageCrc = ModbusCrc.Add(imageCrc, b);
             }
             note = SpaceNames[space] + " 0x" + start.ToString("X") + " +" + (address - start);
         }
@@ -152,14 +156,6 @@ namespace DspBootloader
         private static uint Be32(byte[] d, int at)
         {
             return (uint)(d[at] << 24 | d[at + 1] << 16 | d[at + 2] << 8 | d[at + 3]);
-        }
-
-        /// <summary>The downloader's CRC-16: reflected, polynomial 0xA001, seeded 0xFFFF.</summary>
-        private static void Crc(byte b, ref uint crc)
-        {
-            crc ^= b;
-            for (int i = 0; i < 8; i++)
-                crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xA001 : crc >> 1;
         }
     }
 }

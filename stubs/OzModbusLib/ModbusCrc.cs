@@ -1,5 +1,5 @@
 // Part of the OzModbusLib stand-in (see ModbusSerialDriver.cs); the DSP bootloader stand-in links
-// it too, for its Modbus slave.
+// it too, for its Modbus slave and for the downloader's CRC, which is the same CRC-16.
 namespace OzModbusLib
 {
     internal static class ModbusCrc
@@ -9,11 +9,16 @@ namespace OzModbusLib
         {
             ushort crc = 0xFFFF;
             for (int i = 0; i < count; i++)
-            {
-                crc ^= frame[i];
-                for (int bit = 0; bit < 8; bit++)
-                    crc = (ushort)((crc & 1) != 0 ? (crc >> 1) ^ 0xA001 : crc >> 1);
-            }
+                crc = Add(crc, frame[i]);
+            return crc;
+        }
+
+        /// <summary>Runs one more byte through the CRC.</summary>
+        public static ushort Add(ushort crc, byte data)
+        {
+            crc ^= data;
+            for (int bit = 0; bit < 8; bit++)
+                crc = (ushort)((crc & 1) != 0 ? (crc >> 1) ^ 0xA001 : crc >> 1);
             return crc;
         }
 
