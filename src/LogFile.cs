@@ -16,11 +16,10 @@ namespace sellaFen {
         }
 
         /// <summary>
-        /// The finalizer closes the writer, so buffered lines still get flushed if the caller never
-        /// calls Close.
+        /// The finalizer leaves the writer alone: its file stream may already be finalized, so
+        /// flushing it here would throw. Callers Close each log they Open.
         /// </summary>
         ~LogFile() {
-            this.Close();
         }
 
         public Errors Open(string dirPath) {

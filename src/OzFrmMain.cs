@@ -256,6 +256,7 @@ namespace sellaFen
             {
                 MessageBox.Show("Error converting to HEX file: " + hexReturnValue.ToString(), "File Error",  MessageBoxButtons.OK, MessageBoxIcon.Error);
                 ozStLbl.Text = "HEX file error.";
+                prgLog.Close();
                 deleteTempDir();
                 return;
             }

@@ -57,6 +57,7 @@ namespace FWDownloader.Tests
                     Assert.Equal("Error converting to HEX file: File does not exist: Can not find file for conversion.", message);
                 });
                 Assert.Equal(1, dsp.Commands("cmd"));
+                Assert.Contains("Hex File: ", File.ReadAllText(Directory.GetFiles(folder, "*_log.txt").Single()));
             }
         }
 
