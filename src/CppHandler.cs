@@ -319,11 +319,10 @@ namespace sellaFen
             flashProgressOnClear.Start();
 
             err = SetMTA(mtaExt, 0x00);
-            if (err.ErrExists()) return err;
-            err = ClearMemory(SECTOR_F28335);
+            if (!err.ErrExists()) err = ClearMemory(SECTOR_F28335);
 
-            // Stops the animation thread. The busy-wait below guarantees it has exited before
-            // programming reports its own progress.
+            // Stops the animation thread, also when SetMTA or the erase failed. The busy-wait
+            // below guarantees it has exited before programming reports its own progress.
             clearFinished = true;
             while (flashProgressOnClear.IsAlive);
 

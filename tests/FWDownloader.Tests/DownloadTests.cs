@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using OzCanDriverLib;
 using sellaFen;
 using Xunit;
@@ -80,15 +81,15 @@ namespace FWDownloader.Tests
             }
         }
 
-        /// <summary>Programs a small image through a relay that alters the first frame the test picks.</summary>
-        private static Errors ProgramThroughTap(Dsp dsp, string hex, Func<byte[], bool> pick, int at)
+        /// <summary>Programs a small image through a relay that alters a byte of the first frame the test picks.</summary>
+        private static Errors ProgramThroughTap(Dsp dsp, string hex, Func<byte[], bool> pick, int at, byte flip, out CppHandler handler)
         {
             bool altered = false;
             using (new CanTap(dsp.Port, frame =>
             {
                 if (!altered && pick(frame))
                 {
-                    frame[at] ^= 0x01;
+                    frame[at] ^= flip;
                     altered = true;
                 }
                 return frame;
@@ -96,7 +97,7 @@ namespace FWDownloader.Tests
             {
                 CanDriver can = new SoftingCanDriver();
                 can.Init("Softing virtual CAN", OzCanBitRate.BITRATE_250KBIT);
-                CppHandler handler = Ui.Handler(can, false);
+                handler = Ui.Handler(can, false);
                 Assert.NotNull(Ui.Search(handler));
                 Errors result = handler.ProgramFile(TARGET_TYPE.FLASH, hex);
                 can.Close();
@@ -110,7 +111,7 @@ namespace FWDownloader.Tests
             string hex = Hex.SRecords(folder, "app.hex", 0x100, Enumerable.Range(0, 32).Select(i => (byte)i).ToArray());
             using (Dsp dsp = new Dsp())
             {
-                Errors result = ProgramThroughTap(dsp, hex, frame => frame[10] == 0x23, 12);
+                Errors result = ProgramThroughTap(dsp, hex, frame => frame[10] == 0x23, 12, 0x01, out _);
                 Assert.Equal("CRC Check failed for: record # 1.", result.ToString());
                 Assert.Equal(2, dsp.Commands("erased"));
                 Assert.Equal(0, dsp.Commands("image"));
@@ -123,10 +124,25 @@ namespace FWDownloader.Tests
             string hex = Hex.SRecords(folder, "app.hex", 0x100, Enumerable.Range(0, 32).Select(i => (byte)i).ToArray());
             using (Dsp dsp = new Dsp())
             {
-                Errors result = ProgramThroughTap(dsp, hex, frame => frame[10] == 0x0E && frame[15] == 0, 17);
+                Errors result = ProgramThroughTap(dsp, hex, frame => frame[10] == 0x0E && frame[15] == 0, 17, 0x01, out _);
                 Assert.Equal("CRC Check failed for: for full image.", result.ToString());
                 Assert.Equal(2, dsp.Commands("erased"));
                 Assert.Empty(dsp.Loader.Memory[0]);
+            }
+        }
+
+        [Fact]
+        public void AFailedSetMtaBeforeClearingStopsTheProgressAnimation()
+        {
+            string hex = Hex.SRecords(folder, "app.hex", 0x100, new byte[16]);
+            using (Dsp dsp = new Dsp())
+            {
+                CppHandler handler;
+                // The second SET_MTA, to FLASH, is sent for a memory space the DSP does not have.
+                Errors result = ProgramThroughTap(dsp, hex, frame => frame[10] == 0x02 && frame[13] == 0, 13, 0x04, out handler);
+                Assert.True(result.ErrExists());
+                Assert.False(Ui.Get<Thread>(handler, "flashProgressOnClear").IsAlive);
+                Assert.Equal(0, dsp.Commands("erased"));
             }
         }
     }
