@@ -1031,9 +1031,11 @@ namespace sellaFen
                 try
                 {
                     // CONNECT is sent repeatedly by Search, so a short transfer timeout keeps each
-                    // retry brief. The constructor sets 250 ms.
+                    // retry brief. Every other command gets the constructor's 250 ms back.
                     if (myCmd.command == CCP_CMD_IDS.CONNECT)
                         myModbus.TransferTimeout = 90;
+                    else
+                        myModbus.TransferTimeout = 250;
 
                     if (!myModbus.Transfer(outMsg, ref inMsg))
                     {
