@@ -432,7 +432,10 @@ namespace sellaFen
                     updateConnectMenu(CONNECT_STATUS.CONNECT_SERIAL);
                 }
                 else
+                {
                     ozStLbl.Text = "Could not open serial port.";
+                    return;
+                }
             }
 
             // Throws if the combo box text is not a number from 0 to 255.

@@ -46,6 +46,19 @@ namespace FWDownloader.Tests
         }
 
         [Fact]
+        public void APortThatDoesNotOpenStartsNoSearch()
+        {
+            Ui.Run(form =>
+            {
+                ToolStripMenuItem connect = Ui.Get<ToolStripMenuItem>(form, "connectSerialToolStripMenuItem");
+                connect.DropDownItems.Add(System.IO.Path.Combine(folder, "ttyGone"));
+                Ui.Click(form, connect.DropDownItems[connect.DropDownItems.Count - 1], "serialPort_Click");
+                Assert.Equal("Could not open serial port.", Ui.Status(form));
+                Assert.False(Ui.Get<BackgroundWorker>(form, "bgSearch").IsBusy);
+            });
+        }
+
+        [Fact]
         public void AnotherSlaveAddressFindsNoDsp()
         {
             using (Dsp dsp = new Dsp(serial: true))
