@@ -476,7 +476,7 @@ namespace sellaFen
                 stop = 20;
                 while (stop-- > 0)
                 {
-                    if (!bgSetRate.IsBusy)
+                    if (!bgSearch.IsBusy)
                         break;
                     Thread.Sleep(5);
                 }
@@ -485,7 +485,7 @@ namespace sellaFen
                 stop = 20;
                 while (stop-- > 0)
                 {
-                    if (!bgSetRate.IsBusy)
+                    if (!bgProgram.IsBusy)
                         break;
                     Thread.Sleep(5);
                 }
@@ -494,7 +494,7 @@ namespace sellaFen
                 stop = 20;
                 while (stop-- > 0)
                 {
-                    if (!bgSetRate.IsBusy)
+                    if (!bgCanInit.IsBusy)
                         break;
                     Thread.Sleep(5);
                 }
