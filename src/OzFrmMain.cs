@@ -1092,6 +1092,10 @@ namespace sellaFen
             {
                 return new Errors(OZ_ERRORS.FILE_READ_FAILED, ex.Message);                
             }
+            finally
+            {
+                myReader.Close();
+            }
 
             if(selectedFile.Extension ==".out")
             {
@@ -1189,11 +1193,11 @@ namespace sellaFen
                         return new Errors(OZ_ERRORS.HEX_CONV_FAILED,"");
                     }
                     
-                    //Delay until the hex file is created, no more than 20 seconds.
+                    //Delay until the hex tool has finished writing, no more than 20 seconds.
                     int myTimeout = 20;
-                    // Polls once a second, at most 20 times, for the output file to appear. The
-                    // tool's exit code is never read, so a missing file is the only failure sign.
-                    while ((!File.Exists(hex_output)) && (myTimeout-- > 0))
+                    // Polls once a second, at most 20 times, for the tool to exit. The tool's exit
+                    // code is never read, so a missing file is the only failure sign.
+                    while ((!ozHexProcess.HasExited) && (myTimeout-- > 0))
                     {
                         Thread.Sleep(1000);
                     }
