@@ -1241,8 +1241,9 @@ namespace sellaFen
 
         private void ConvertToEEPromHex(string hexFileName)
         {
-            // The rewritten records go to a side file that replaces the original at the end, so a
-            // failed read leaves the original in place until those final two lines run.
+            // The rewritten records go to a side file that replaces the original at the end. A
+            // failed read or parse removes the side file and is passed on to the caller, so the
+            // original stays in place and no partial image is programmed.
             string newFileName = hexFileName.Replace(".hex","_eeprom.hex");   //create a new file to write the new address for eeprom.
             try
             {
@@ -1269,8 +1270,9 @@ namespace sellaFen
                                 strLength = strLine.Substring(2, 2);
                                 // The six hex digits after "S2" and the 2-digit byte count are the
                                 // address. 0x11000 is subtracted from it, so 0x011200 becomes
-                                // 0x000200. An address below 0x11000 wraps around as uint.
-                                iAddress = (Convert.ToUInt32(strLine.Substring(4, 6), 16) - 0x11000);
+                                // 0x000200. An address below 0x11000 wraps around within the
+                                // six digits, so 0x010000 becomes 0xFFF000.
+                                iAddress = (Convert.ToUInt32(strLine.Substring(4, 6), 16) - 0x11000) & 0xFFFFFF;
 
                                 strAddress = iAddress.ToString("X");
                                 // ToString("X") drops leading zeros, so the address is padded back
@@ -1310,10 +1312,9 @@ namespace sellaFen
             }
             catch (Exception ex)
             {
-                //do nothing.
+                File.Delete(newFileName);
+                throw;
             }
-            // These run even after an exception in the loop above, so the original is replaced by
-            // whatever part of the side file was written.
             File.Delete(hexFileName);
             File.Move(newFileName, hexFileName);
 

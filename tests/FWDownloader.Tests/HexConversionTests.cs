@@ -12,10 +12,11 @@ namespace FWDownloader.Tests
     public class HexConversionTests : InTempFolder
     {
         /// <summary>ConvertToHex as bProg_Click calls it, with the handler's target set as bImg_Click sets it.</summary>
-        private static Errors Convert(OzFrmMain form, TARGET_TYPE type, string image, out Dictionary<uint, byte> converted)
+        private static Errors Convert(OzFrmMain form, TARGET_TYPE type, string image, out Dictionary<uint, byte> converted, TI_DSP_ID dsp = TI_DSP_ID.UNKNOWN)
         {
             CppHandler handler = Ui.Handler(new SoftingCanDriver(), false);
             handler.myTarget.target = type;
+            handler.myTarget.dsp = dsp;
             Ui.Set(form, "cppHand", handler);
             Ui.ChooseImage(form, type, image);
             Ui.Call(form, "createTempDir");
@@ -91,6 +92,35 @@ namespace FWDownloader.Tests
                 Dictionary<uint, byte> expected = Hex.Bytes(0, words).Where(b => b.Key < 64).ToDictionary(b => b.Key, b => b.Value);
                 Assert.Equal(expected, dsp.Loader.Memory[2]);
             }
+        }
+
+        [Fact]
+        public void A2407BootloaderRecordBelow0x11000WrapsWithinItsSixDigits()
+        {
+            string image = Hex.Coff(folder, "low2407.out", Hex.C240, 0x8000, Hex.Words(8));
+            Ui.Run(form =>
+            {
+                Dictionary<uint, byte> converted;
+                Assert.False(Convert(form, TARGET_TYPE.BOOT_EE, image, out converted, TI_DSP_ID.TI_DSP_2407).ErrExists());
+                Assert.Equal(0xFFF000u, converted.Keys.Min());
+            });
+        }
+
+        [Fact]
+        public void ABrokenRecordIn2407BootHexFailsTheRewriteAndKeepsTheFile()
+        {
+            string[] lines = { "S00600004844521B", "S20801100001020304CA", "S208ZZ1004050607081E", "S804000000FB" };
+            Ui.Run(form =>
+            {
+                string rootPath = Ui.Get<string>(form, "rootPath");
+                Ui.Call(form, "createTempDir");
+                Directory.SetCurrentDirectory(rootPath);
+                File.WriteAllLines("hex_output.hex", lines);
+                Assert.IsType<System.FormatException>(Record.Exception(() => Ui.Call(form, "ConvertToEEPromHex", "hex_output.hex"))?.InnerException);
+                Assert.Equal(lines, File.ReadAllLines(Path.Combine(rootPath, "hex_output.hex")));
+                Assert.False(File.Exists(Path.Combine(rootPath, "hex_output_eeprom.hex")));
+                Ui.Call(form, "deleteTempDir");
+            });
         }
     }
 }
