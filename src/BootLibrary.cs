@@ -1,5 +1,4 @@
 using System;
-using Axantum.BitFiddler;
 
 namespace sellaFen
 {

@@ -1,5 +1,3 @@
-using Axantum.BitFiddler;
-
 namespace sellaFen
 {
     /// <summary>
