@@ -118,7 +118,7 @@ namespace sellaFen
             isLegacyCan = legacyIF;
             // This id is used both to send commands and to filter responses. Both forms are sent
             // as extended identifiers.
-            myCanCmdId = isLegacyCan ? (UInt32)0x000001 : (UInt32)0x0B081880;
+            myCanCmdId = (UInt32)(isLegacyCan ? CAN_MESSAGE_IDS.MSG_ID_LEGACY_LORRARIO_BOOT : CAN_MESSAGE_IDS.MSG_ID_LORRARIO_BOOT);
             myCmd.cmd_count = 0;
             // Five bytes match CAN response bytes 3..7 and the data part of Modbus registers 1..3.
             myResp.data = new byte[5];
@@ -190,77 +190,77 @@ namespace sellaFen
         {
             string retString = "";
 
-            switch (dspId)
+            switch ((TI_DSP_ID)dspId)
             {
-                case 0x01:
+                case TI_DSP_ID.TI_DSP_281x_1:
                     retString = "281x";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_281x_1;
                     break;
-                case 0x02:
+                case TI_DSP_ID.TI_DSP_281x_2:
                     retString = "281x";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_281x_2;
                     break;
-                case 0x2C:
+                case TI_DSP_ID.TI_DSP_2801:
                     retString = "2801";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_2801;
                     break;
-                case 0x24:
+                case TI_DSP_ID.TI_DSP_2802:
                     retString = "2802";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_2802;
                     break;
-                case 0x34:
+                case TI_DSP_ID.TI_DSP_2806:
                     retString = "2806";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_2806;
                     break;
-                case 0x3C:
+                case TI_DSP_ID.TI_DSP_2808:
                     retString = "2808";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_2808;
                     break;
-                case 0xFE:
+                case TI_DSP_ID.TI_DSP_2809:
                     retString = "2809";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_2809;
                     break;
-                case 0x9E:
+                case TI_DSP_ID.TI_DSP_28069P:
                     retString = "28069P";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28069P;
                     break;
-                case 0x9F:
+                case TI_DSP_ID.TI_DSP_28069UP:
                     retString = "28069UP";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28069UP;
                     break;
-                case 0x9C:
+                case TI_DSP_ID.TI_DSP_28069PF:
                     retString = "28069PF";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28069PF;
                     break;
-                case 0x9D:
+                case TI_DSP_ID.TI_DSP_28069UPF:
                     retString = "28069UPF";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28069UPF;
                     break;
-                case 0xE6:
+                case TI_DSP_ID.TI_DSP_28232:
                     retString = "28232";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28232;
                     break;
-                case 0xE7:
+                case TI_DSP_ID.TI_DSP_28234:
                     retString = "28234";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28234;
                     break;
-                case 0xE8:
+                case TI_DSP_ID.TI_DSP_28235:
                     retString = "28235";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28235;
                     break;
-                case 0xED:
+                case TI_DSP_ID.TI_DSP_28332:
                     retString = "28332";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28332;
                     break;
-                case 0xEE:
+                case TI_DSP_ID.TI_DSP_28334:
                     retString = "28334";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28334;
                     break;
-                case 0xEF:
+                case TI_DSP_ID.TI_DSP_28335:
                     retString = "28335";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_28335;
                     break;
-                case 0x521:
+                case TI_DSP_ID.TI_DSP_2407:
                     retString = "2407A";
                     myTarget.dsp = TI_DSP_ID.TI_DSP_2407;
                     break;
@@ -287,7 +287,7 @@ namespace sellaFen
             }
 
             // determine target's memory extension
-            if (target == 0)
+            if (target == TARGET_TYPE.FLASH)
             {
                 mtaExt = CPP_MTA_ADDR_EXT.FLASH;
             }
@@ -749,7 +749,7 @@ namespace sellaFen
             Errors retVal = new Errors();
             UInt32 password;
 
-            if (type == 0)
+            if (type == TARGET_TYPE.FLASH)
             {
                 password = (UInt32)CPP_TARGET_PASSWORD.PW_FLASH;
             }
@@ -922,9 +922,9 @@ namespace sellaFen
             myCmd.command = CCP_CMD_IDS.ACT_SERVICE;
             myCmd.data = new byte[6];
             myCmd.data[0] = 0x00;
-            // 0x81 matches SET_BIT_RATE and is passed as the service number to ACT_SERVICE. The
-            // rate goes as 16 bits, high byte first.
-            myCmd.data[1] = 0x81;
+            // SET_BIT_RATE is passed as the service number to ACT_SERVICE. The rate goes as 16
+            // bits, high byte first.
+            myCmd.data[1] = (byte)CCP_CMD_IDS.SET_BIT_RATE;
             myCmd.data[2] = (byte)((bitRate >> 8) & 0xFF);
             myCmd.data[3] = (byte)((bitRate) & 0xFF);
             myCmd.data[4] = 0x00;
@@ -1023,7 +1023,7 @@ namespace sellaFen
                         dataValues.Add((Int16)((myCmd.data[i] << 8) | myCmd.data[i - 1]));
                 }
 
-                if (!modbusProtocol.BuildMessage(myModbusSlaveID, FunctionType.PRESET_MULTIPLE_REGISTERS, 0x0004, (ushort)dataValues.Count, dataValues, ref outMsg))
+                if (!modbusProtocol.BuildMessage(myModbusSlaveID, FunctionType.PRESET_MULTIPLE_REGISTERS, (ushort)ModbusRegs.MB_ADDR_CMD_CRO_W0, (ushort)dataValues.Count, dataValues, ref outMsg))
                 {
                     return new Errors(OZ_ERRORS.MODBUS_SEND_FAILED, "Failed to build Modbus CCP command");
                 }
@@ -1096,7 +1096,7 @@ namespace sellaFen
                 // s pause before the response is read.
                 if (myCmd.command == CCP_CMD_IDS.CLEAR_MEM)
                 {
-                    if (myTarget.dsp == TI_DSP_ID.TI_DSP_2407 && myTarget.target == 0)
+                    if (myTarget.dsp == TI_DSP_ID.TI_DSP_2407 && myTarget.target == TARGET_TYPE.FLASH)
                     {
                         Thread.Sleep(10000);
                     }
@@ -1168,7 +1168,7 @@ namespace sellaFen
             // Reads 4 holding registers starting at 0. Register 0 holds the return code in its
             // high byte. Register 1 holds the counter in its low byte and data[0] in its high
             // byte. Registers 2 and 3 hold data[1..4], low byte first.
-            if (!modbusProtocol.BuildMessage(myModbusSlaveID, FunctionType.READ_HOLDING_REGISTERS, 0x0000, 4, 0, ref outMsg))
+            if (!modbusProtocol.BuildMessage(myModbusSlaveID, FunctionType.READ_HOLDING_REGISTERS, (ushort)ModbusRegs.MB_ADDR_RESP_DTO_W0, 4, 0, ref outMsg))
             {
                 return new Errors(OZ_ERRORS.MODBUS_SEND_FAILED, "Failed to build Modbus DTO read message");
             }

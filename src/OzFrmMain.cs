@@ -1073,17 +1073,17 @@ namespace sellaFen
             bool processReturn;
             StreamReader myReader = new StreamReader(txtImg.Text, Encoding.Unicode);
             char[] enoughChar = new char[11];
-            uint targetType;
+            TI_DSP_FAMILY_ID familyId;
             try
             {
                 myReader.ReadBlock(enoughChar, 0, 11);
 
                 // The 11 characters are read as UTF-16, so char 10 holds file bytes 20 and 21 as a
-                // little-endian value. Only 0x9D and 0x92 are accepted; anything else ends the
-                // conversion here.
-                targetType = enoughChar[10];
+                // little-endian value. Only TI_C2800 and TI_C240 are accepted; anything else ends
+                // the conversion here.
+                familyId = (TI_DSP_FAMILY_ID)enoughChar[10];
 
-                if ((targetType != 0x9D) && (targetType != 0x92))
+                if ((familyId != TI_DSP_FAMILY_ID.TI_C2800) && (familyId != TI_DSP_FAMILY_ID.TI_C240))
                 {
                     return new Errors(OZ_ERRORS.ILLEGAL_TARGET_TYPE, "COFF file does not match C2800 or C240 Family Ids.");                    
                 }
@@ -1102,10 +1102,10 @@ namespace sellaFen
                 //Check if binary files are available:
                 try
                 {
-                   // 0x92 selects dsphex.exe and 0x9D selects hex2000.exe. Each tool is copied
-                   // from the application folder into rootPath once, because the conversion runs
-                   // from there.
-                   if (targetType == 0x92)
+                   // TI_C240 selects dsphex.exe and TI_C2800 selects hex2000.exe. Each tool is
+                   // copied from the application folder into rootPath once, because the conversion
+                   // runs from there.
+                   if (familyId == TI_DSP_FAMILY_ID.TI_C240)
                    {
                        if (File.Exists(rootPath + "dsphex.exe") == false)
                        {
@@ -1142,7 +1142,7 @@ namespace sellaFen
                 // user's path. The copy overwrites any leftover input from an earlier run.
                 File.Copy(progImgName, hex_input, true);
 
-                if (targetType == 0x92)
+                if (familyId == TI_DSP_FAMILY_ID.TI_C240)
                 {
                     if (imgType == TARGET_TYPE.FLASH)
                     {
@@ -1151,9 +1151,9 @@ namespace sellaFen
                     }
                     else
                     {                        
-                        // For a non-flash 0x92 image the tool gets only the command file name, so
-                        // its options and file names come from command.cmd, copied into rootPath
-                        // just below.
+                        // For a non-flash TI_C240 image the tool gets only the command file name,
+                        // so its options and file names come from command.cmd, copied into
+                        // rootPath just below.
                         cmdLineArg = "command.cmd";
                         copy2407CommandFile();
                     }
@@ -1176,7 +1176,7 @@ namespace sellaFen
                 // "A\B\" it gives "A\B", and the tool starts from the copy made above.
                 FileInfo exeFile = new FileInfo(myPath);
 
-                if (targetType == 0x92)
+                if (familyId == TI_DSP_FAMILY_ID.TI_C240)
                     ozHexProcess.StartInfo.FileName = exeFile.DirectoryName + Path.DirectorySeparatorChar + "dsphex.exe";
                 else
                     ozHexProcess.StartInfo.FileName = exeFile.DirectoryName + Path.DirectorySeparatorChar + "hex2000.exe";
