@@ -376,9 +376,9 @@ namespace sellaFen
             string recordType = "";
             UInt32 recordAddr = 0;
             UInt32 recordLength = 0;
-            UInt32 fileCrc = 0xFFFF;
             UInt32 recordCrc = 0xFFFF;
-            Int32 i, j, recordCount, totalLength;
+            UInt32 imageCrc = 0xFFFF;
+            Int32 i, j, recordCount, estimatedRecords;
             byte[] data = new byte[1];
             bool success = false;
 
@@ -387,15 +387,15 @@ namespace sellaFen
 
             // Estimated record count, assuming about 70 characters per S-record line. It is used
             // only to scale progress to a percentage.
-            totalLength = myHex.GetSize()/70;
+            estimatedRecords = myHex.GetSize()/70;
             recordCount = 0;
 
             while (!err.ErrExists())
             {
                 err = myHex.ReadLine(ref recordType, ref recordAddr, ref recordLength, ref data);
-                // fileCrc covers a single record and is reset for every line. recordCrc is never
+                // recordCrc covers a single record and is reset for every line. imageCrc is never
                 // reset, so it accumulates the CRC of the whole image.
-                fileCrc = 0xFFFF;
+                recordCrc = 0xFFFF;
 
                 if (recordType == "S2" && recordLength > 0)
                 {
@@ -405,13 +405,13 @@ namespace sellaFen
                     // Run CRC for record
                     for (i = 0; i < recordLength; i++)
                     {
-                        RunCrc(data[i], ref fileCrc);
                         RunCrc(data[i], ref recordCrc);
+                        RunCrc(data[i], ref imageCrc);
                     }
 
                     // On Modbus a whole record travels in one command with its own CRC, so no
                     // SetMTA or chunking is needed here.
-                    err = ProgramSrecord(mtaExt, recordAddr, (byte)recordLength, data, fileCrc);
+                    err = ProgramSrecord(mtaExt, recordAddr, (byte)recordLength, data, recordCrc);
                     if (err.ErrExists())
                     {
                         // A communication error is returned unchanged. Any other failure is
@@ -437,7 +437,7 @@ namespace sellaFen
                     }
                 }
                 // Progress advances once per line read, including non-S2 lines.
-                bgProg.ReportProgress((int)((float)recordCount++ / (float)totalLength*100.0f), "Programming File...");
+                bgProg.ReportProgress((int)((float)recordCount++ / (float)estimatedRecords*100.0f), "Programming File...");
             }
 
             // Checked before the end-of-file test, so a file with no S2 data reports this error
@@ -459,7 +459,7 @@ namespace sellaFen
             }
 
             // Run CRC Check against full image
-            err = BuildCheckSum(0, recordCrc);
+            err = BuildCheckSum(0, imageCrc);
             if (err.ErrExists())
             {
                 if (err.CommErrExists()) return err;
@@ -492,9 +492,9 @@ namespace sellaFen
             UInt32 recordAddr = 0;
             UInt32 recordLength = 0;
             UInt32 numDataBytes;
-            UInt32 fileCrc = 0xFFFF;
             UInt32 recordCrc = 0xFFFF;
-            Int32 i, j, recordCount, totalLength;
+            UInt32 imageCrc = 0xFFFF;
+            Int32 i, j, recordCount, estimatedRecords;
             byte[] data = new byte[1];
             byte[] canData = new byte[6];
             bool success = false;
@@ -502,13 +502,13 @@ namespace sellaFen
             err = myHex.Open(fileName);
             if (err.ErrExists()) return err;
 
-            totalLength = myHex.GetSize() / 70;
+            estimatedRecords = myHex.GetSize() / 70;
             recordCount = 0;
 
             while (!err.ErrExists())
             {
                 err = myHex.ReadLine(ref recordType, ref recordAddr, ref recordLength, ref data);
-                fileCrc = 0xFFFF;
+                recordCrc = 0xFFFF;
 
                 if (recordType == "S2" && recordLength > 0)
                 {
@@ -530,8 +530,8 @@ namespace sellaFen
                             for (j = 0; j < 6; j++)
                             {
                                 canData[j] = data[i];
-                                RunCrc(data[i], ref fileCrc);
                                 RunCrc(data[i], ref recordCrc);
+                                RunCrc(data[i], ref imageCrc);
                                 i++;
                             }
                             err = Download6(canData);
@@ -544,8 +544,8 @@ namespace sellaFen
                             for (j = 0; j < recordLength; j++)
                             {
                                 canData[j] = data[i];
-                                RunCrc(data[i], ref fileCrc);
                                 RunCrc(data[i], ref recordCrc);
+                                RunCrc(data[i], ref imageCrc);
                                 i++;
                             }
                             err = DownloadN((byte)recordLength, canData);
@@ -557,7 +557,7 @@ namespace sellaFen
 
                     // The record CRC is checked with the record's byte count, measured from the
                     // address set above.
-                    err = BuildCheckSum(numDataBytes, fileCrc);
+                    err = BuildCheckSum(numDataBytes, recordCrc);
                     if (err.ErrExists())
                     {
                         if(err.CommErrExists()) return err;
@@ -578,7 +578,7 @@ namespace sellaFen
                         return err;
                     }
                 }
-                bgProg.ReportProgress((int)((float)recordCount++ / (float)totalLength*100), "Programming File...");
+                bgProg.ReportProgress((int)((float)recordCount++ / (float)estimatedRecords*100), "Programming File...");
             }
 
             if (!success)
@@ -598,7 +598,7 @@ namespace sellaFen
             }
 
             // Run CRC Check against full image
-            err = BuildCheckSum(0, recordCrc);
+            err = BuildCheckSum(0, imageCrc);
             if (err.ErrExists())
             {
                 if (err.CommErrExists()) return err;
@@ -630,14 +630,14 @@ namespace sellaFen
             string recordType = "";
             UInt32 recordAddr = 0;
             UInt32 recordLength = 0;
-            Int32 i, j, recordCount, totalLength;
+            Int32 i, j, recordCount, estimatedRecords;
             byte[] data = new byte[1];
             byte[] canData = new byte[6];
 
             err = myHex.Open(fileName);
             // The size is read before the open result is checked. GetSize is called even when Open
             // failed.
-            totalLength = myHex.GetSize()/70;
+            estimatedRecords = myHex.GetSize()/70;
             if (err.ErrExists())
             {
                 return err;
@@ -683,7 +683,7 @@ namespace sellaFen
                         if (err.ErrExists()) return err;
                     }
                 }
-                bgProg.ReportProgress((int)((float)recordCount++ / (float)totalLength*100), "Programming File...");
+                bgProg.ReportProgress((int)((float)recordCount++ / (float)estimatedRecords*100), "Programming File...");
             }
 
             // 100% is reported before the end-of-file status is checked, so it also appears when

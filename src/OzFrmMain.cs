@@ -37,7 +37,7 @@ namespace sellaFen
         private LogFile prgLog;
         private OzCanBitRate myBitRate;
         private int myBaudRate;
-        private bool isGuiThread;
+        private bool isUserRequest;
         private List<OzCanChanDesc> myCanList;
         private int myCanIndex;
         private ModbusSerialDriver modbusDevice;
@@ -67,7 +67,7 @@ namespace sellaFen
             myBaudRate = 19200;
             myBitRate = OzCanBitRate.BITRATE_250KBIT;
             kbpsToolStripMenuItem250.Checked = true;
-            isGuiThread = false;
+            isUserRequest = false;
             prgLog = new LogFile();
             canDev = null;
 
@@ -319,8 +319,8 @@ namespace sellaFen
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            OzAbout myAtForm = new OzAbout();
-            myAtForm.Show();
+            OzAbout aboutForm = new OzAbout();
+            aboutForm.Show();
         }
 
         private void canDev_Click(object sender, EventArgs e)
@@ -394,10 +394,10 @@ namespace sellaFen
                 Thread.Sleep(5);
             }
 
-            // isGuiThread marks a user-started sequence. The completion handlers update the UI and
-            // the log only while it is set, and bgSearch_RunWorkerCompleted or a failed init
+            // isUserRequest marks a user-started sequence. The completion handlers update the UI
+            // and the log only while it is set, and bgSearch_RunWorkerCompleted or a failed init
             // clears it.
-            isGuiThread = true;
+            isUserRequest = true;
             bgCanInit.RunWorkerAsync();
         }
 
@@ -445,7 +445,7 @@ namespace sellaFen
             cppHand.myTarget.target = imgType;
 
 
-            isGuiThread = true;
+            isUserRequest = true;
             bgSearch.CancelAsync();
             // A fresh worker is made instead of reusing one that may still be busy after
             // CancelAsync. The designer wired only the first instance, so the handlers are
@@ -637,7 +637,7 @@ namespace sellaFen
             {
                 if (setBitRateToolStripMenuItem.DropDownItems[k].Pressed)
                 {
-                    isGuiThread = true;
+                    isUserRequest = true;
                     // The cases follow the designer's item order: 1 Mbps, 500, 250, 125, 100, 50
                     // Kbps.
                     switch (k)
@@ -693,7 +693,7 @@ namespace sellaFen
             {
                 if (setBaudRateToolStripMenuItem.DropDownItems[i].Pressed)
                 {
-                    isGuiThread = true;
+                    isUserRequest = true;
                     switch (i)
                     {
                         case 0:
@@ -800,7 +800,7 @@ namespace sellaFen
             String DriverVersion = "";
             String ApiVersion = "";
 
-            if (isGuiThread)
+            if (isUserRequest)
                 dLog.WriteLine(myCanList[myCanIndex].devName + " initialize: " + returnValue.ToString());
 
             if (!returnValue.ErrorExists)
@@ -811,7 +811,7 @@ namespace sellaFen
                 bgSearch.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgSearch_RunWorkerCompleted);
                 bgSearch.WorkerSupportsCancellation = true;
 
-                if (isGuiThread)
+                if (isUserRequest)
                 {
                     returnValue = canDev.About(ref HardwareVersion, ref ApiVersion, ref FirmwareVersion, ref DriverVersion);
                     dLog.WriteLine(HardwareVersion);
@@ -831,10 +831,10 @@ namespace sellaFen
             else
             {
                 ozStLbl.Text = "Could not initalize CAN device.";
-                if (isGuiThread)
+                if (isUserRequest)
                     updateConnectMenu(CONNECT_STATUS.DISCONNECTED);
 
-                isGuiThread = false;
+                isUserRequest = false;
             }
 
         }
@@ -856,7 +856,7 @@ namespace sellaFen
                 // kept.
                 targetType = returnValue.type;
 
-                if (isGuiThread == true)
+                if (isUserRequest == true)
                 {
                     string dspString = cppHand.GetDSPString(returnValue.id);
                     lblDspStat.Text = "DSP detected:  " + dspString;
@@ -905,7 +905,7 @@ namespace sellaFen
                     }
 
                 }
-                isGuiThread = false;
+                isUserRequest = false;
             }
 
         private void bgProgram_DoWork(object sender, DoWorkEventArgs e)
@@ -1248,7 +1248,7 @@ namespace sellaFen
             try
             {
                 string strLine;
-                string strByteCount;
+                string strRecordType;
                 string strLength;
                 uint iAddress;
                 string strAddress;
@@ -1261,11 +1261,11 @@ namespace sellaFen
                         strLine = sr.ReadLine();
                         if (!string.IsNullOrEmpty(strLine))
                         {
-                            strByteCount = strLine.Substring(0, 2);
+                            strRecordType = strLine.Substring(0, 2);
 
                             // Only S2 records, which carry a 24-bit address, are moved. Header,
                             // count and terminator records are copied through unchanged.
-                            if (strByteCount == "S2")
+                            if (strRecordType == "S2")
                             {
                                 strLength = strLine.Substring(2, 2);
                                 // The six hex digits after "S2" and the 2-digit byte count are the
@@ -1285,7 +1285,7 @@ namespace sellaFen
                                 // The count byte stays valid because the address keeps its width.
                                 // The checksum must be recomputed because the address bytes
                                 // changed.
-                                strChecksum = calculateSRecCrc(strLength + strAddress + strData);
+                                strChecksum = calculateSRecChecksum(strLength + strAddress + strData);
 
                                 // A checksum below 0x10 comes back as one digit, for example "A",
                                 // and must be "0A" to keep the record two characters wide.
@@ -1324,9 +1324,9 @@ namespace sellaFen
         /// S-record checksum: the ones' complement of the low byte of the sum of all byte pairs in
         /// count, address and data.
         /// </summary>
-        private string calculateSRecCrc(string str)
+        private string calculateSRecChecksum(string str)
         {
-            int lenghth;
+            int i;
             uint sum = 0;
             if (string.IsNullOrEmpty(str))
             {
@@ -1334,9 +1334,9 @@ namespace sellaFen
             }
 
             // Pairs of hex digits are summed. An odd trailing digit is ignored.
-            for (lenghth = 0; lenghth < str.Length / 2; lenghth++)
+            for (i = 0; i < str.Length / 2; i++)
             {
-                sum += Convert.ToUInt16(str.Substring(lenghth * 2, 2),16);   // .Substring is index based, the second params rule how long a substring should be  
+                sum += Convert.ToUInt16(str.Substring(i * 2, 2),16);   // .Substring is index based, the second params rule how long a substring should be  
             }
             sum = sum & 0x000000FF;
             // Worked example: for "04001000" the pairs sum to 0x14 and the complement is 0xEB,
