@@ -154,11 +154,7 @@ namespace sellaFen
         public SearchResults Search()
         {
             SearchResults myRes = new SearchResults();
-            CanDriverMessage msg = new CanDriverMessage();
-            OzCanErrors ocErr = new OzCanErrors();
             Errors err = new Errors();
-
-            msg.data = new byte[8];
 
             // Retries Connect every 100 ms with no limit. It returns only once a DSP answers.
             while (true)
@@ -378,7 +374,7 @@ namespace sellaFen
             UInt32 recordLength = 0;
             UInt32 recordCrc = 0xFFFF;
             UInt32 imageCrc = 0xFFFF;
-            Int32 i, j, recordCount, estimatedRecords;
+            Int32 i, recordCount, estimatedRecords;
             byte[] data = new byte[1];
             bool success = false;
 
@@ -977,7 +973,7 @@ namespace sellaFen
             // The value never grows above 16 bits: it starts at or below 0xFFFF, only shifts
             // right, and only XORs in 16-bit values. That is why senders transmit just the low two
             // bytes.
-            pCrc ^= (UInt32)(data & 0xFF);
+            pCrc ^= data;
 
             for (UInt32 i = 0; i < 8; i++)
             {
@@ -1042,7 +1038,7 @@ namespace sellaFen
                             return new Errors(OZ_ERRORS.MODBUS_SEND_FAILED, "Failed to transmit Modbus CCP command");
                     }
                 }
-                catch (Exception ex) // User Disconnected Case
+                catch (Exception) // User Disconnected Case
                 {
                     return new Errors(OZ_ERRORS.MODBUS_SEND_FAILED, "User Disconnected");
                 }
@@ -1071,7 +1067,7 @@ namespace sellaFen
                 msg.length = 8;
                 msg.data = new byte[8];
                 msg.data[0] = (byte)myCmd.command;
-                msg.data[1] = (byte)myCmd.cmd_count++;
+                msg.data[1] = myCmd.cmd_count++;
                 msg.data[2] = myCmd.data[0];
                 msg.data[3] = myCmd.data[1];
                 msg.data[4] = myCmd.data[2];
@@ -1153,7 +1149,7 @@ namespace sellaFen
 
             // The CCP return code is cast straight to OZ_ERRORS. ACK_NO_ERROR (0x00) therefore has
             // to map to "no error", and every other code becomes an error with that id.
-            return new Errors((OZ_ERRORS)(int)myResp.returnCode, "");
+            return new Errors((OZ_ERRORS)myResp.returnCode, "");
         }
 
         // -----------------------------------------------
@@ -1200,7 +1196,7 @@ namespace sellaFen
             if (timeOut == 0)
                 return new Errors(OZ_ERRORS.MODBUS_RECV_FAILED, "Failed to get CCP Response.");
 
-            return new Errors((OZ_ERRORS)(int)myResp.returnCode, "");
+            return new Errors((OZ_ERRORS)myResp.returnCode, "");
         }
 
         // -----------------------------------------------

@@ -106,7 +106,7 @@ namespace sellaFen
                 data = new byte[length];
                 for (n = 0; n < length; n++)
                 {
-                    data[n] = Byte.Parse(fullLine.Substring(offSet + n*2, 2), System.Globalization.NumberStyles.AllowHexSpecifier);;
+                    data[n] = Byte.Parse(fullLine.Substring(offSet + n*2, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
                 } // end for
             }
             catch

@@ -281,7 +281,7 @@ namespace sellaFen
                     Directory.CreateDirectory(rootPath);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
         }
 
@@ -296,7 +296,7 @@ namespace sellaFen
                 // Any failure, including a missing directory, is ignored here.
                 Directory.Delete(rootPath, true);
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
         }
 
@@ -947,12 +947,11 @@ namespace sellaFen
             {
                 try
                 {
-                    string temp = progHexName;
                     // Runs pending finalizers before the delete, so any undisposed stream still
                     // holding the hex file open is released.
                     System.GC.Collect();
                     System.GC.WaitForPendingFinalizers();
-                    File.Delete(temp);
+                    File.Delete(progHexName);
                 }
                 catch (Exception ex)
                 {
@@ -1121,18 +1120,17 @@ namespace sellaFen
                        }
                    }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return new Errors(OZ_ERRORS.FILE_MISSING, "Hex utility not found");                    
                 }
 
                 progHexName = Path.ChangeExtension(progImgName, ".hex");
 
-                string myPath = rootPath;
                 // hex_input, hex_output and command.cmd are plain relative names, so they resolve
                 // against rootPath only while it is the current directory. progHexName, set later
                 // to hex_output, relies on this too when programming runs on the worker thread.
-                Directory.SetCurrentDirectory(myPath);
+                Directory.SetCurrentDirectory(rootPath);
 
 
                 string hex_input = "hex_input.out";
@@ -1174,7 +1172,7 @@ namespace sellaFen
 
                 // rootPath ends in a backslash, so DirectoryName is rootPath without it. For
                 // "A\B\" it gives "A\B", and the tool starts from the copy made above.
-                FileInfo exeFile = new FileInfo(myPath);
+                FileInfo exeFile = new FileInfo(rootPath);
 
                 if (familyId == TI_DSP_FAMILY_ID.TI_C240)
                     ozHexProcess.StartInfo.FileName = exeFile.DirectoryName + Path.DirectorySeparatorChar + "dsphex.exe";
@@ -1310,7 +1308,7 @@ namespace sellaFen
 
                 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 File.Delete(newFileName);
                 throw;
@@ -1359,7 +1357,7 @@ namespace sellaFen
                     File.Copy(Path.Combine(myPath, "command.cmd"), Path.Combine(rootPath, "command.cmd"));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
                 return false;
